@@ -1,0 +1,13 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Celeste.Mod.UI;
+
+namespace Celeste.Mod.EltaTor;
+
+/// <summary>
+/// No options yet; the type exists because the module declares a settings type.
+/// </summary>
+public class EltaTorModuleSettings : EverestModuleSettings {
+
+
+}
