@@ -2,8 +2,8 @@ namespace Celeste.Mod.ObneLor{
     using System;
     using Monocle;
     using Microsoft.Xna.Framework;
-    using Celeste.Mod.Entities;
-    using static Celeste.Mod.ObneLor.ObneLorModule;
+    using global::Celeste.Mod.Entities;
+    using static global::Celeste.Mod.ObneLor.ObneLorModule;
 
     /// <summary>
     /// A lamp whose light radius and alpha oscillate together, driven by one timer.

@@ -1,10 +1,10 @@
 namespace Celeste.Mod.ObneLor{
-	using Celeste;
+	using global::Celeste;
 	using System.Collections;
 	using System.Collections.Generic;
 	using Microsoft.Xna.Framework;
 	using Monocle;
-	using Celeste.Mod.Entities;
+	using global::Celeste.Mod.Entities;
 
 	/// <summary>
 	/// A gate that is hidden and passable at first, then appears and slides to its first node once,

@@ -1,8 +1,8 @@
 namespace Celeste.Mod.ObneLor{
-	using Celeste;
+	using global::Celeste;
 	using Microsoft.Xna.Framework;
 	using Monocle;
-	using Celeste.Mod.Entities;
+	using global::Celeste.Mod.Entities;
 
 	/// <summary>
 	/// Tracked so the death hook can check whether a controller exists in the current scene.

@@ -12,6 +12,12 @@ namespace Celeste.Mod.ObneLor;
 [CustomEntity("ObneLor/SolHeartsideSwitch")]
 public class SolHeartsideSwitch : DashSwitch
 {
+    public SolHeartsideSwitch(EntityData data, Vector2 offset, EntityID id)
+        : base(data.Position + offset, data.Bool("leftSide") ? Sides.Left : Sides.Right, data.Bool("persistent"), data.Bool("allGates"), id, data.Attr("sprite", "default"))
+    {
+        OnDashCollide = Dashed;
+    }
+
     /// <summary>
     /// Reacts only to the first dash in the press direction. Every hit still returns a rebound.
     /// </summary>

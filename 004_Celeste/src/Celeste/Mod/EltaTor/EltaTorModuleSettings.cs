@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Celeste.Mod.UI;
 
 namespace Celeste.Mod.EltaTor;
 
