@@ -36,6 +36,12 @@ public class Player : Actor
         Add(Leader = new Leader());
     }
 
+    public override void Awake(Scene scene)
+    {
+        base.Awake(scene);
+        onGround = OnGround();
+    }
+
     public Vector2 CameraTarget
     {
         get
