@@ -42,6 +42,10 @@ public static class ModLoader
         {
             assembly = Assembly.LoadFrom(Path.Combine(folder, dll));
         }
+        // The helper mods it depends on (their DLLs beside its own) are loaded with it, so their entities can be placed.
+        foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
+            try { Assembly.Load(reference); }
+            catch (FileNotFoundException) { if (File.Exists(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll"))) Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll")); }
         Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(EverestModule)) && !t.IsAbstract);
         EverestModule module = (EverestModule)Activator.CreateInstance(type);
         module._Settings = (EverestModuleSettings)Activator.CreateInstance(module.SettingsType ?? typeof(EverestModuleSettings));

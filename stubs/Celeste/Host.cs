@@ -236,7 +236,7 @@ public static class Host
     private static IEnumerable<(string, object)> Members(object target)
     {
         Type type = target.GetType();
-        string[] entityMembers = { "Position", "Active", "Visible", "Collidable", "Depth" };
+        string[] entityMembers = { "Position", "Active", "Visible", "Collidable", "Depth", "Components" };
         bool Shown(MemberInfo m) => m.DeclaringType != typeof(Entity) || entityMembers.Contains(m.Name);
         foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(Shown))
             yield return (field.Name, field.GetValue(target));

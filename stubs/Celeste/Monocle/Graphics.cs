@@ -86,6 +86,8 @@ public class Image : Component
         Origin = new Vector2(Width / 2f, Height / 2f);
         return this;
     }
+
+    public override string ToString() => $"{GetType().Name} {Texture?.AtlasPath} {Color}";
 }
 
 /// <summary>An image that plays named animations of atlas frames at their delay times.</summary>
