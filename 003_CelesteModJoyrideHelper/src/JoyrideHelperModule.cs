@@ -122,7 +122,6 @@ public class JoyrideHelperModule : EverestModule {
 
 				Vector2 cameraTarget = level.Camera.Position - level.LevelOffset;
 				player.Add(new Coroutine(Timestop_routine(level, player), true));
-				player.Add(new Coroutine(Timestop_routine(level, player), true));
 			}
 		});
 	}

@@ -120,7 +120,7 @@ public class Level : Scene
         {
             Paused = false;
             PauseMenu = null;
-            menu.RemoveSelf();
+            Remove(menu);
         };
         menu.Add(new TextMenu.Button(Dialog.Clean("menu_pause_resume")) { OnPressed = menu.OnCancel });
         menu.Add(new TextMenu.Button(Dialog.Clean("menu_pause_retry")) { OnPressed = () =>
