@@ -35,12 +35,16 @@ public abstract class Platform : Entity
     public override void Awake(Scene scene)
     {
         base.Awake(scene);
+        // Movers attach to a platform that starts intangible too: it counts as there while they check.
+        bool collidable = Collidable;
+        Collidable = true;
         foreach (StaticMover mover in scene.Tracker.GetComponents<StaticMover>().Cast<StaticMover>())
             if (mover.Platform == null && (this is Solid solid ? mover.SolidChecker?.Invoke(solid) : this is JumpThru jumpThru ? mover.JumpThruChecker?.Invoke(jumpThru) : false) == true)
             {
                 staticMovers.Add(mover);
                 mover.Platform = this;
             }
+        Collidable = collidable;
     }
 
     public override void Update()
