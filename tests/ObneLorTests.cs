@@ -112,8 +112,14 @@ public class ObneLorTests
         g.Frames(100, "right");
         Assert.Equal(11, g.Player.StateMachine.State);
         Assert.NotNull(g.Get<KeyCutscene>());
+        float[] orbit = null;
         while (!g.Printed("gem_get"))
+        {
+            orbit = g.Level.Entities.OfType<Key>().Select(k => Vector2.Distance(k.Position, g.Get<SolArtifact>().Position)).ToArray();
             g.Frames(1);
+        }
+        Assert.All(orbit, d => Assert.Equal(24f, d, 0));
+        Assert.Equal(4, orbit.Length);
         Assert.Equal(12, g.Level.Entities.OfType<AbsorbOrb>().Count());
         g.Frames(600);
         int activated = FramesOf("flag sol_activated set").Single();
@@ -203,7 +209,7 @@ public class ObneLorTests
         Assert.False(g.Level.Session.GetFlag("sol_activated"));
         g.Frames(40);
         int pressed = PressSwitch(g);
-        Assert.True(button.pressed);
+        Assert.True(button.pressed && g.Level.Session.GetFlag("sol_activated"));
         Assert.Equal("push", button.sprite.CurrentAnimationID);
         Assert.Equal(94f, button.X);
         Assert.Equal("BreezeContest2024/calsanor/suntemple", g.Level.ColorGrade);
