@@ -35,7 +35,7 @@ public abstract class Platform : Entity
     public override void Awake(Scene scene)
     {
         base.Awake(scene);
-        // An intangible platform (one that turns solid later) still takes the movers resting on it.
+        // Movers attach to a platform that starts intangible too: it counts as there while they check.
         bool collidable = Collidable;
         Collidable = true;
         foreach (StaticMover mover in scene.Tracker.GetComponents<StaticMover>().Cast<StaticMover>())
