@@ -53,7 +53,6 @@ public class Player : Actor
             return;
         float dt = Engine.DeltaTime;
         dashCooldownTimer -= dt;
-        bool wasOnGround = onGround;
         onGround = OnGround();
         int state = StateMachine.State;
         if (state == StDash && (dashTimer -= dt) <= 0f)
@@ -91,7 +90,7 @@ public class Player : Actor
         }
         MoveH(Speed.X * dt, OnCollideH);
         MoveV(Speed.Y * dt, OnCollideV);
-        if (!wasOnGround && OnGround() && Speed.Y >= 0f && CollideFirst<Platform>(Position + Vector2.UnitY) is Platform floor)
+        if (!onGround && OnGround() && Speed.Y >= 0f && CollideFirst<Platform>(Position + Vector2.UnitY) is Platform floor)
             Audio.Play(SurfaceIndex.GetPathFromIndex(floor.SurfaceSoundIndex) + "/landing", Position);
         if (state == StNormal && Input.Talk.Pressed && onGround)
             foreach (TalkComponent talk in Scene.Tracker.GetComponents<TalkComponent>().Cast<TalkComponent>())
