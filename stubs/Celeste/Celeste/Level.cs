@@ -36,7 +36,6 @@ public class Level : Scene
     public Level(Session session) => Session = session;
 
     public Vector2 LevelOffset => new(Bounds.Left, Bounds.Top);
-    public bool InCutscene => ActiveCutscene != null;
 
     protected override bool UpdatesNow(Entity entity) =>
         Celeste.FreezeTimer > 0f ? entity.TagCheck(Tags.FrozenUpdate) : !Paused || entity.TagCheck(Tags.PauseUpdate);

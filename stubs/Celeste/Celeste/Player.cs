@@ -197,13 +197,12 @@ public class PlayerSprite : Sprite
 public class PlayerCollider : Component
 {
     public Action<Player> OnCollide;
-    public Collider Collider, FeatherCollider;
+    public Collider Collider;
 
     public PlayerCollider(Action<Player> onCollide, Collider collider = null, Collider featherCollider = null) : base(false, false)
     {
         OnCollide = onCollide;
         Collider = collider;
-        FeatherCollider = featherCollider;
     }
 
     public bool Check(Player player)

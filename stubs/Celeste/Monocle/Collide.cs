@@ -15,9 +15,6 @@ public abstract class Collider
     public float Bottom => Position.Y + Height;
     public float CenterX => Position.X + Width / 2f;
     public float CenterY => Position.Y + Height / 2f;
-
-    /// <summary>The box in world space with the owner at the given position.</summary>
-    public Rectangle BoundsAt(Vector2 at) => new((int)System.MathF.Floor(at.X + Left), (int)System.MathF.Floor(at.Y + Top), (int)Width, (int)Height);
 }
 
 public class Hitbox : Collider

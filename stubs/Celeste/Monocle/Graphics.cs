@@ -36,8 +36,6 @@ public class Atlas
     public MTexture this[string id] => Textures.TryGetValue(id, out MTexture texture) ? texture
         : throw new KeyNotFoundException("No texture " + id + " in the atlas");
 
-    public bool Has(string id) => Textures.ContainsKey(id);
-
     /// <summary>The numbered textures path00, path01, ... in order.</summary>
     public List<MTexture> GetAtlasSubtextures(string path)
     {
@@ -101,10 +99,10 @@ public class Sprite : Image
     }
 
     public Dictionary<string, Animation> animations = new(StringComparer.OrdinalIgnoreCase);
-    public Action<string> OnFrameChange, OnLastFrame, OnFinish;
+    public Action<string> OnFrameChange, OnLastFrame;
     public float Rate = 1f;
     public Vector2? Justify;
-    public string CurrentAnimationID = "", LastAnimationID = "";
+    public string CurrentAnimationID = "";
     public int CurrentAnimationFrame;
     public bool Animating;
     private readonly Atlas atlas;
@@ -140,7 +138,6 @@ public class Sprite : Image
             return;
         if (!animations.TryGetValue(id, out Animation animation))
             throw new Exception("No animation " + id + " in the sprite");
-        LastAnimationID = CurrentAnimationID;
         CurrentAnimationID = id;
         current = animation;
         Animating = animation.Delay > 0f;
@@ -183,10 +180,7 @@ public class Sprite : Image
         else if (current.Goto != null)
             Play(current.Goto);
         else
-        {
             Animating = false;
-            OnFinish?.Invoke(id);
-        }
     }
 
     /// <summary>A sprite with the same animations (the dictionary is copied).</summary>

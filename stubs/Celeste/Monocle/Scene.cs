@@ -21,7 +21,7 @@ public class Scene : IEnumerable<Entity>
 {
     public EntityList Entities;
     public Tracker Tracker;
-    public float TimeActive, RawTimeActive;
+    public float TimeActive;
     public bool Paused;
     public event Action OnEndOfFrame;
 
@@ -41,7 +41,6 @@ public class Scene : IEnumerable<Entity>
                 entity.Update();
         Entities.UpdateLists();
         TimeActive += Engine.DeltaTime;
-        RawTimeActive += Engine.RawDeltaTime;
     }
 
     protected virtual bool UpdatesNow(Entity entity) => true;

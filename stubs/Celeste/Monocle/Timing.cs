@@ -19,7 +19,7 @@ public class SwapImmediately
 /// </summary>
 public class Coroutine : Component
 {
-    public bool Finished, RemoveOnComplete, UseRawDeltaTime;
+    public bool Finished, RemoveOnComplete;
     private readonly Stack<IEnumerator> enumerators = new();
     private float waitTimer;
 
@@ -33,7 +33,7 @@ public class Coroutine : Component
     {
         if (waitTimer > 0f)
         {
-            waitTimer -= UseRawDeltaTime ? Engine.RawDeltaTime : Engine.DeltaTime;
+            waitTimer -= Engine.DeltaTime;
             return;
         }
         while (enumerators.Count > 0)
@@ -63,87 +63,60 @@ public class Coroutine : Component
     }
 }
 
+/// <summary>Calls its action once, when its time is up, and goes.</summary>
 public class Alarm : Component
 {
-    public enum AlarmMode { Persist, Oneshot, Looping }
-
     public Action OnComplete;
-    public AlarmMode Mode;
-    public float Duration, TimeLeft;
+    public float TimeLeft;
 
-    private Alarm(AlarmMode mode, Action onComplete, float duration) : base(true, false)
+    private Alarm(Action onComplete, float duration) : base(true, false)
     {
-        Mode = mode;
         OnComplete = onComplete;
-        Duration = TimeLeft = duration;
+        TimeLeft = duration;
     }
 
     /// <summary>Adds a started alarm to the entity and returns it.</summary>
-    public static Alarm Set(Entity entity, float duration, Action onComplete, AlarmMode alarmMode = AlarmMode.Oneshot)
+    public static Alarm Set(Entity entity, float duration, Action onComplete)
     {
-        Alarm alarm = new(alarmMode, onComplete, duration);
+        Alarm alarm = new(onComplete, duration);
         entity.Add(alarm);
         return alarm;
     }
 
     public override void Update()
     {
-        TimeLeft -= Engine.DeltaTime;
-        if (TimeLeft > 0f)
+        if ((TimeLeft -= Engine.DeltaTime) > 0f)
             return;
         OnComplete?.Invoke();
-        if (Mode == AlarmMode.Looping)
-            TimeLeft += Duration;
-        else if (Mode == AlarmMode.Oneshot)
-            RemoveSelf();
-        else
-            Active = false;
+        RemoveSelf();
     }
 }
 
+/// <summary>Eases Percent from 0 to 1 over its duration, reporting each frame, then goes.</summary>
 public class Tween : Component
 {
-    public enum TweenMode { Persist, Oneshot, Looping, YoyoOneshot, YoyoLooping }
+    public enum TweenMode { Oneshot }
 
-    public Action<Tween> OnUpdate, OnComplete, OnStart;
-    public TweenMode Mode;
+    public Action<Tween> OnUpdate;
     public Ease.Easer Easer;
     public float Duration, TimeLeft, Percent, Eased;
 
     private Tween() : base(false, false) { }
 
-    public static Tween Create(TweenMode mode, Ease.Easer easer = null, float duration = 1f, bool start = false)
+    public static Tween Create(TweenMode mode, Ease.Easer easer, float duration, bool start)
     {
-        Tween tween = new() { Mode = mode, Easer = easer, Duration = duration };
-        if (start)
-            tween.Start();
+        Tween tween = new() { Easer = easer, Duration = duration, TimeLeft = duration, Active = start };
         return tween;
-    }
-
-    public void Start()
-    {
-        TimeLeft = Duration;
-        Percent = Eased = 0f;
-        Active = true;
-        OnStart?.Invoke(this);
     }
 
     public override void Update()
     {
         TimeLeft -= Engine.DeltaTime;
-        Percent = Math.Max(0f, TimeLeft) / Duration;
-        Percent = 1f - Percent;
+        Percent = 1f - Math.Max(0f, TimeLeft) / Duration;
         Eased = Easer?.Invoke(Percent) ?? Percent;
         OnUpdate?.Invoke(this);
-        if (TimeLeft > 0f)
-            return;
-        OnComplete?.Invoke(this);
-        if (Mode == TweenMode.Looping)
-            Start();
-        else if (Mode == TweenMode.Oneshot)
+        if (TimeLeft <= 0f)
             RemoveSelf();
-        else
-            Active = false;
     }
 }
 
@@ -151,7 +124,6 @@ public class Tween : Component
 public class Wiggler : Component
 {
     public float Value, Duration, Frequency, Timer;
-    public bool RemoveSelfOnFinish;
     private readonly Action<float> onChange;
 
     private Wiggler(float duration, float frequency, Action<float> onChange) : base(false, false)
@@ -161,13 +133,7 @@ public class Wiggler : Component
         this.onChange = onChange;
     }
 
-    public static Wiggler Create(float duration, float frequency, Action<float> onChange = null, bool start = false, bool removeSelfOnFinish = false)
-    {
-        Wiggler wiggler = new(duration, frequency, onChange) { RemoveSelfOnFinish = removeSelfOnFinish };
-        if (start)
-            wiggler.Start();
-        return wiggler;
-    }
+    public static Wiggler Create(float duration, float frequency, Action<float> onChange) => new(duration, frequency, onChange);
 
     public void Start()
     {
@@ -181,11 +147,8 @@ public class Wiggler : Component
         float percent = Math.Min(1f, Timer / Duration);
         Value = MathF.Sin(Timer * Frequency * MathF.PI * 2f) * (1f - percent);
         onChange?.Invoke(Value);
-        if (percent < 1f)
-            return;
-        Active = false;
-        if (RemoveSelfOnFinish)
-            RemoveSelf();
+        if (percent >= 1f)
+            Active = false;
     }
 }
 
@@ -195,30 +158,10 @@ public class Shaker : Component
     public Vector2 Value;
     public float Timer;
     public bool RemoveOnFinish;
-    public Action<Vector2> OnShake;
     private bool on;
     private float interval;
 
-    public Shaker(bool on = true, Action<Vector2> onShake = null) : base(true, false)
-    {
-        this.on = on;
-        OnShake = onShake;
-    }
-
-    public bool On
-    {
-        get => on;
-        set
-        {
-            on = value;
-            if (!on)
-            {
-                Timer = 0f;
-                Value = Vector2.Zero;
-                OnShake?.Invoke(Value);
-            }
-        }
-    }
+    public Shaker(bool on = true) : base(true, false) => this.on = on;
 
     public Shaker ShakeFor(float seconds, bool removeOnFinish)
     {
@@ -237,7 +180,8 @@ public class Shaker : Component
             Timer -= Engine.DeltaTime;
             if (Timer <= 0f)
             {
-                On = false;
+                on = false;
+                Value = Vector2.Zero;
                 if (RemoveOnFinish)
                     RemoveSelf();
                 return;
@@ -247,7 +191,6 @@ public class Shaker : Component
         {
             interval = 0.05f;
             Value = new Vector2(Calc.Random.Next(-1, 2), Calc.Random.Next(-1, 2));
-            OnShake?.Invoke(Value);
         }
     }
 }

@@ -43,8 +43,6 @@ public static class Ease
 {
     public delegate float Easer(float t);
 
-    public static readonly Easer Linear = t => t;
-    public static readonly Easer SineIn = t => 1f - MathF.Cos(t * MathF.PI / 2f);
     public static readonly Easer SineOut = t => MathF.Sin(t * MathF.PI / 2f);
     public static readonly Easer SineInOut = t => -(MathF.Cos(MathF.PI * t) - 1f) / 2f;
     public static readonly Easer CubeIn = t => t * t * t;
