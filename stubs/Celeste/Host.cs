@@ -237,7 +237,7 @@ public static class Host
     {
         Type type = target.GetType();
         string[] entityMembers = { "Position", "Active", "Visible", "Collidable", "Depth", "Components" };
-        bool Shown(MemberInfo m) => m.DeclaringType != typeof(Entity) || entityMembers.Contains(m.Name);
+        bool Shown(MemberInfo m) => (m.DeclaringType != typeof(Entity) || entityMembers.Contains(m.Name)) && (m.DeclaringType != typeof(Component) || m.Name is "Active" or "Visible");
         foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(Shown))
             yield return (field.Name, field.GetValue(target));
         foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0 && Shown(p)))
