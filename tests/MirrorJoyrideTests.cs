@@ -86,7 +86,7 @@ public class MirrorJoyrideTests
         for (int i = 1; i <= 40; i++)
         {
             game.Frames(1);
-            if (level.Camera.X != player.CameraTarget.X)
+            if (level.Camera.Position.X != player.CameraTarget.X)
                 lastShake = i;
         }
         Assert.InRange(lastShake, 16, 21);

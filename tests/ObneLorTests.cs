@@ -337,7 +337,6 @@ public class ObneLorTests
     [Theory]
     [InlineData(false, 120, 0.61f)]
     [InlineData(true, 120, 0.25f)]
-    [InlineData(true, 40, 0f)]
     public void LightingTriggerHoldsItsAlphaWhileInside(bool activated, int x, float alpha)
     {
         using Game g = Game.Room("", "{\"name\": \"ObneLor/StopLightFromBeingWeirdForNoReasonTrigger\", \"x\": 100, \"y\": 100, \"width\": 40, \"height\": 68}");

@@ -5,7 +5,7 @@ using Mono.Cecil.Cil;
 
 namespace MonoMod.Cil;
 
-public enum MoveType { Before, After, AfterLabel }
+public enum MoveType { Before, After }
 
 public class ILLabel
 {
@@ -17,7 +17,6 @@ public class ILCursor
 {
     readonly ILContext context;
     int index;
-    bool takeLabels;
 
     public ILCursor(ILContext context) => this.context = context;
 
@@ -34,7 +33,6 @@ public class ILCursor
             if (j < predicates.Length)
                 continue;
             index = moveType == MoveType.After ? i + j : i;
-            takeLabels = moveType == MoveType.AfterLabel;
             return true;
         }
         return false;
@@ -46,23 +44,6 @@ public class ILCursor
 
     public void EmitBrfalse(ILLabel label) => Emit(context.IL.Create(OpCodes.Brfalse, label.Target));
 
-    // Inserts at the cursor and moves past it; after AfterLabel, the first one also takes the branches to the next instruction.
-    void Emit(Instruction instr)
-    {
-        var instrs = context.Instrs;
-        var next = index < instrs.Count ? instrs[index] : null;
-        instrs.Insert(index++, instr);
-        if (!takeLabels || next == null)
-            return;
-        takeLabels = false;
-        foreach (var x in instrs)
-        {
-            if (x.Operand == next)
-                x.Operand = instr;
-            else if (x.Operand is Instruction[] targets)
-                for (int k = 0; k < targets.Length; k++)
-                    if (targets[k] == next)
-                        targets[k] = instr;
-        }
-    }
+    // Inserts at the cursor and moves past it.
+    void Emit(Instruction instr) => context.Instrs.Insert(index++, instr);
 }

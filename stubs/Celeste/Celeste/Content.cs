@@ -9,7 +9,6 @@ namespace FMOD.Studio
 {
     public class EventInstance
     {
-        public string Path;
         public float Pitch = 1f;
 
         public void setPitch(float pitch) => Pitch = pitch;
@@ -94,7 +93,7 @@ namespace Celeste
         public static EventInstance Play(string path)
         {
             Host.Print("sound " + path);
-            return new EventInstance { Path = path };
+            return new EventInstance();
         }
 
         public static EventInstance Play(string path, Vector2 position) => Play(path);
@@ -193,14 +192,13 @@ namespace Celeste
         public BeforeRenderHook(Action callback) : base(false, true) => Callback = callback;
     }
 
+    /// <summary>Tiles are not drawn: a grid keeps its size in tiles.</summary>
     public class TileGrid : Component
     {
-        public int TileWidth, TileHeight, Columns, Rows;
+        public int Columns, Rows;
 
-        public TileGrid(int tileWidth, int tileHeight, int columns, int rows) : base(false, true)
+        public TileGrid(int columns, int rows) : base(false, true)
         {
-            TileWidth = tileWidth;
-            TileHeight = tileHeight;
             Columns = columns;
             Rows = rows;
         }
@@ -208,14 +206,7 @@ namespace Celeste
 
     public class TileInterceptor : Component
     {
-        public TileGrid Grid;
-        public bool HighPriority;
-
-        public TileInterceptor(TileGrid grid, bool highPriority) : base(false, false)
-        {
-            Grid = grid;
-            HighPriority = highPriority;
-        }
+        public TileInterceptor(TileGrid grid, bool highPriority) : base(false, false) { }
     }
 
     public class Autotiler
@@ -225,6 +216,6 @@ namespace Celeste
             public TileGrid TileGrid;
         }
 
-        public Generated GenerateBox(char tiletype, int tilesX, int tilesY) => new() { TileGrid = new TileGrid(8, 8, tilesX, tilesY) };
+        public Generated GenerateBox(char tiletype, int tilesX, int tilesY) => new() { TileGrid = new TileGrid(tilesX, tilesY) };
     }
 }

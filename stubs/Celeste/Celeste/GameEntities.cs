@@ -48,7 +48,7 @@ public class Key : Entity
 
 public class DashSwitch : Solid
 {
-    public enum Sides { Up, Down, Left, Right }
+    public enum Sides { Left, Right }
 
     public static ParticleType P_PressA = new(), P_PressB = new(), P_PressAMirror = new(), P_PressBMirror = new();
     public Sides side;
@@ -59,13 +59,13 @@ public class DashSwitch : Solid
 
     /// <summary>Pressed by a dash toward its side; a persistent one keeps its flag in the session.</summary>
     public DashSwitch(Vector2 position, Sides side, bool persistent, bool allGates, EntityID id, string spriteName)
-        : base(position, side is Sides.Left or Sides.Right ? 8f : 16f, side is Sides.Left or Sides.Right ? 16f : 8f, true)
+        : base(position, 8f, 16f, true)
     {
         this.side = side;
         this.persistent = persistent;
         this.allGates = allGates;
         this.id = id;
-        pressDirection = side switch { Sides.Left => -Vector2.UnitX, Sides.Right => Vector2.UnitX, Sides.Up => -Vector2.UnitY, _ => Vector2.UnitY };
+        pressDirection = side == Sides.Left ? -Vector2.UnitX : Vector2.UnitX;
         pressedTarget = Position + pressDirection * 8f;
         Add(sprite = GFX.SpriteBank.Create("dashSwitch"));
         OnDashCollide = OnDashed;
@@ -103,9 +103,9 @@ public class DashSwitch : Solid
 
 public class ClimbBlocker : Component
 {
-    public bool Blocking = true, Edge;
+    public bool Blocking = true;
 
-    public ClimbBlocker(bool edge) : base(false, false) => Edge = edge;
+    public ClimbBlocker(bool edge) : base(false, false) { }
 }
 
 /// <summary>A wall strip of tiles; in ice mode (the stand-in's core mode is cold) it blocks climbing.</summary>
@@ -138,10 +138,8 @@ public class ClutterDoor : Solid
 {
     public Sprite sprite;
     public Wiggler wiggler;
-    public Session Session;
 
-    public ClutterDoor(EntityData data, Vector2 offset, Session session) : base(data.Position + offset, data.Width, data.Height, false) =>
-        Session = session;
+    public ClutterDoor(EntityData data, Vector2 offset, Session session) : base(data.Position + offset, data.Width, data.Height, false) { }
 }
 
 public class Spring : Entity
@@ -149,7 +147,6 @@ public class Spring : Entity
     public enum Orientations { Floor, WallLeft, WallRight }
 
     public Orientations Orientation;
-    public bool PlayerCanUse;
     public Sprite sprite;
 
     public Spring(Vector2 position, Orientations orientation, bool playerCanUse) =>
@@ -159,7 +156,6 @@ public class Spring : Entity
     {
         Position = position;
         Orientation = orientation;
-        PlayerCanUse = playerCanUse;
         Collider = orientation == Orientations.Floor ? new Hitbox(16f, 6f, -8f, -6f) : new Hitbox(6f, 16f, orientation == Orientations.WallLeft ? 0f : -6f, -8f);
         Add(sprite = GFX.SpriteBank.Create("spring"));
     }
@@ -174,9 +170,9 @@ public class Spring : Entity
 /// <summary>Activated switches of a room finish together once every one is on.</summary>
 public class Switch : Component
 {
-    public bool Activated, Finished, GroundReset;
+    public bool Activated, Finished;
 
-    public Switch(bool groundReset) : base(false, false) => GroundReset = groundReset;
+    public Switch(bool groundReset) : base(false, false) { }
 
     public bool Activate()
     {
@@ -331,15 +327,9 @@ public class SummitCheckpoint : Entity
 /// <summary>A death burst of a colour; not drawn, it ends after its duration.</summary>
 public class DeathEffect : Component
 {
-    public Color Color;
-    public Vector2 Position;
     public float Percent, Duration = 0.834f;
 
-    public DeathEffect(Color color, Vector2? offset = null) : base(true, true)
-    {
-        Color = color;
-        Position = offset ?? Vector2.Zero;
-    }
+    public DeathEffect(Color color, Vector2? offset = null) : base(true, true) { }
 
     public override void Update()
     {

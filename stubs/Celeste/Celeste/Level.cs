@@ -10,7 +10,7 @@ namespace Celeste;
 public static class Tags
 {
     public static readonly BitTag PauseUpdate = new("pauseUpdate"), FrozenUpdate = new("frozenUpdate"),
-        TransitionUpdate = new("transitionUpdate"), HUD = new("hud"), Global = new("global"), Persistent = new("persistent");
+        TransitionUpdate = new("transitionUpdate"), Global = new("global");
 }
 
 public static class TagsExt
@@ -242,8 +242,8 @@ public class DisplacementRenderer
 
 public class ParticleType
 {
-    public enum ColorModes { Static, Choose, Blink, Fade }
-    public enum RotationModes { None, Random, SameAsDirection }
+    public enum ColorModes { Fade }
+    public enum RotationModes { Random }
 
     public MTexture Source;
     public Color Color, Color2;
@@ -316,13 +316,9 @@ public class LevelLoader : Scene
 
 public abstract class CutsceneEntity : Entity
 {
-    public bool WasSkipped, Running, BlockControl, PauseableForCutscene;
+    public bool WasSkipped, Running;
 
-    protected CutsceneEntity(bool blockControl = true, bool pauseableForCutscene = true)
-    {
-        BlockControl = blockControl;
-        PauseableForCutscene = pauseableForCutscene;
-    }
+    protected CutsceneEntity(bool blockControl = true, bool pauseableForCutscene = true) { }
 
     public Level Level => Scene as Level;
 
@@ -352,7 +348,7 @@ public abstract class CutsceneEntity : Entity
 
 public class Trigger : Entity
 {
-    public bool Triggered, PlayerIsInside;
+    public bool Triggered;
 
     public Trigger(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
@@ -360,9 +356,9 @@ public class Trigger : Entity
         Visible = false;
     }
 
-    public virtual void OnEnter(Player player) => PlayerIsInside = true;
+    public virtual void OnEnter(Player player) { }
     public virtual void OnStay(Player player) { }
-    public virtual void OnLeave(Player player) => PlayerIsInside = false;
+    public virtual void OnLeave(Player player) { }
 }
 
 public class EventTrigger : Trigger

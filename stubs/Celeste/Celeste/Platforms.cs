@@ -9,14 +9,12 @@ namespace Celeste;
 
 public struct CollisionData
 {
-    public Vector2 Direction, Moved, TargetPosition;
     public Platform Hit;
-    public Solid Pusher;
 }
 
 public delegate void Collision(CollisionData data);
 
-public enum DashCollisionResults { NormalCollision, NormalOverride, Bounce, Rebound, Ignore }
+public enum DashCollisionResults { NormalCollision, Rebound }
 
 public delegate DashCollisionResults DashCollision(Player player, Vector2 direction);
 
@@ -175,9 +173,9 @@ public class Solid : Platform
                 delta = amount.X != 0f ? new Vector2(amount.X > 0 ? Right - actor.Left : Left - actor.Right, 0f) : new Vector2(0f, amount.Y > 0 ? Bottom - actor.Top : Top - actor.Bottom);
             Collision squish = pushed ? actor.OnSquish : null;
             if (delta.X != 0f)
-                actor.MoveHExact((int)delta.X, squish, this);
+                actor.MoveHExact((int)delta.X, squish);
             if (delta.Y != 0f)
-                actor.MoveVExact((int)delta.Y, squish, this);
+                actor.MoveVExact((int)delta.Y, squish);
         }
         Collidable = collidable;
     }
@@ -250,30 +248,30 @@ public class Actor : Entity
         return false;
     }
 
-    public bool MoveH(float moveH, Collision onCollide = null, Solid pusher = null)
+    public bool MoveH(float moveH, Collision onCollide = null)
     {
         movementCounter.X += moveH;
         int move = (int)Math.Round(movementCounter.X);
         if (move == 0)
             return false;
         movementCounter.X -= move;
-        return MoveHExact(move, onCollide, pusher);
+        return MoveHExact(move, onCollide);
     }
 
-    public bool MoveV(float moveV, Collision onCollide = null, Solid pusher = null)
+    public bool MoveV(float moveV, Collision onCollide = null)
     {
         movementCounter.Y += moveV;
         int move = (int)Math.Round(movementCounter.Y);
         if (move == 0)
             return false;
         movementCounter.Y -= move;
-        return MoveVExact(move, onCollide, pusher);
+        return MoveVExact(move, onCollide);
     }
 
-    public bool MoveHExact(int moveH, Collision onCollide = null, Solid pusher = null) => MoveExact(new Vector2(Math.Sign(moveH), 0f), Math.Abs(moveH), onCollide, pusher);
-    public bool MoveVExact(int moveV, Collision onCollide = null, Solid pusher = null) => MoveExact(new Vector2(0f, Math.Sign(moveV)), Math.Abs(moveV), onCollide, pusher);
+    public bool MoveHExact(int moveH, Collision onCollide = null) => MoveExact(new Vector2(Math.Sign(moveH), 0f), Math.Abs(moveH), onCollide);
+    public bool MoveVExact(int moveV, Collision onCollide = null) => MoveExact(new Vector2(0f, Math.Sign(moveV)), Math.Abs(moveV), onCollide);
 
-    private bool MoveExact(Vector2 step, int pixels, Collision onCollide, Solid pusher)
+    private bool MoveExact(Vector2 step, int pixels, Collision onCollide)
     {
         for (int moved = 0; moved < pixels; moved++)
         {
@@ -286,7 +284,7 @@ public class Actor : Entity
                     movementCounter.X = 0f;
                 else
                     movementCounter.Y = 0f;
-                onCollide?.Invoke(new CollisionData { Direction = step, Moved = step * moved, TargetPosition = Position + step * (pixels - moved), Hit = hit, Pusher = pusher });
+                onCollide?.Invoke(new CollisionData { Hit = hit });
                 return true;
             }
             Position += step;

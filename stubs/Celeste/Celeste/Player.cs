@@ -215,14 +215,12 @@ public class PlayerCollider : Component
 public class TalkComponent : Component
 {
     public Rectangle Bounds;
-    public Vector2 DrawAt;
     public Action<Player> OnTalk;
     public bool Enabled = true, PlayerMustBeFacing = true;
 
     public TalkComponent(Rectangle bounds, Vector2 drawAt, Action<Player> onTalk) : base(true, true)
     {
         Bounds = bounds;
-        DrawAt = drawAt;
         OnTalk = onTalk;
     }
 }
@@ -288,7 +286,6 @@ public class Leader : Component
 
 public class Follower : Component
 {
-    public EntityID ParentEntityID;
     public Leader Leader;
     public Action OnGainLeader, OnLoseLeader;
     public float FollowDelay = 0.5f;
@@ -296,7 +293,6 @@ public class Follower : Component
 
     public Follower(EntityID entityID, Action onGainLeader = null, Action onLoseLeader = null) : base(true, false)
     {
-        ParentEntityID = entityID;
         OnGainLeader = onGainLeader;
         OnLoseLeader = onLoseLeader;
     }

@@ -39,7 +39,6 @@ namespace Celeste.Mod
         }
 
         public static void Debug(string tag, string message) => Log(LogLevel.Debug, tag, message);
-        public static void Info(string tag, string message) => Log(LogLevel.Info, tag, message);
         public static void Error(string tag, string message) => Log(LogLevel.Error, tag, message);
     }
 
@@ -86,14 +85,13 @@ namespace Celeste.Mod.Entities
     [AttributeUsage(AttributeTargets.Class)]
     public class CustomEventAttribute : Attribute
     {
-        public string[] IDs;
-        public CustomEventAttribute(params string[] ids) => IDs = ids;
+        public CustomEventAttribute(params string[] ids) { }
     }
 }
 
 namespace Celeste.Mod.Helpers
 {
-    public static class AssetReloadHelper
+    public class AssetReloadHelper : Monocle.Scene
     {
         public static Monocle.Scene ReturnToScene;
     }

@@ -101,7 +101,6 @@ public class Sprite : Image
     public Dictionary<string, Animation> animations = new(StringComparer.OrdinalIgnoreCase);
     public Action<string> OnFrameChange, OnLastFrame;
     public float Rate = 1f;
-    public Vector2? Justify;
     public string CurrentAnimationID = "";
     public int CurrentAnimationFrame;
     public bool Animating;
@@ -186,7 +185,7 @@ public class Sprite : Image
     /// <summary>A sprite with the same animations (the dictionary is copied).</summary>
     public Sprite CreateClone()
     {
-        Sprite clone = new(atlas, path) { Justify = Justify };
+        Sprite clone = new(atlas, path);
         foreach (var (id, animation) in animations)
             clone.animations[id] = animation;
         return clone;
@@ -223,9 +222,6 @@ public class SpriteBank
         foreach (System.Xml.Linq.XElement element in System.Xml.Linq.XDocument.Load(file).Root.Elements())
         {
             Sprite sprite = new(Atlas, (string)element.Attribute("path") ?? "");
-            System.Xml.Linq.XElement justify = element.Element("Justify");
-            if (justify != null)
-                sprite.Justify = new Vector2((float)justify.Attribute("x"), (float)justify.Attribute("y"));
             foreach (System.Xml.Linq.XElement anim in element.Elements().Where(e => e.Name == "Loop" || e.Name == "Anim"))
             {
                 string animId = (string)anim.Attribute("id");

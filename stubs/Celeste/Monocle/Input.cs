@@ -41,8 +41,8 @@ namespace Celeste
 {
     using Monocle;
 
-    public enum RumbleStrength { Light, Medium, Strong, Climb }
-    public enum RumbleLength { Short, Medium, Long }
+    public enum RumbleStrength { Medium, Strong }
+    public enum RumbleLength { Medium }
 
     public static class Input
     {

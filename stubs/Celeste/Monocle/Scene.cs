@@ -17,7 +17,7 @@ public static class Engine
     public static Pooler Pooler = new Pooler();
 }
 
-public class Scene : IEnumerable<Entity>
+public class Scene
 {
     public EntityList Entities;
     public Tracker Tracker;
@@ -30,8 +30,6 @@ public class Scene : IEnumerable<Entity>
         Entities = new EntityList(this);
         Tracker = new Tracker(this);
     }
-
-    public virtual void Begin() => Entities.UpdateLists();
 
     public virtual void Update()
     {
@@ -62,9 +60,6 @@ public class Scene : IEnumerable<Entity>
         foreach (Entity entity in entities.ToList())
             Remove(entity);
     }
-
-    public IEnumerator<Entity> GetEnumerator() => Entities.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
 public class EntityList : IEnumerable<Entity>
@@ -73,8 +68,6 @@ public class EntityList : IEnumerable<Entity>
     private readonly List<Entity> entities = new(), toAdd = new(), toRemove = new();
 
     public EntityList(Scene scene) => Scene = scene;
-
-    public int Count => entities.Count;
 
     public void Add(Entity entity)
     {
@@ -137,15 +130,13 @@ public class Tracker
 [AttributeUsage(AttributeTargets.Class)]
 public class TrackedAttribute : Attribute
 {
-    public bool Inherited;
-    public TrackedAttribute(bool inherited = false) => Inherited = inherited;
+    public TrackedAttribute(bool inherited = false) { }
 }
 
 [AttributeUsage(AttributeTargets.Class)]
 public class TrackedAsAttribute : Attribute
 {
-    public Type TrackedAsType;
-    public TrackedAsAttribute(Type trackedAsType, bool inherited = false) => TrackedAsType = trackedAsType;
+    public TrackedAsAttribute(Type trackedAsType, bool inherited = false) { }
 }
 
 [AttributeUsage(AttributeTargets.Class)]
@@ -174,7 +165,7 @@ public class Pooler
     }
 }
 
-public class Entity : IEnumerable<Component>
+public class Entity
 {
     public Vector2 Position;
     public Scene Scene;
@@ -263,12 +254,6 @@ public class Entity : IEnumerable<Component>
             component.EntityAdded(Scene);
     }
 
-    public void Add(params Component[] components)
-    {
-        foreach (Component component in components)
-            Add(component);
-    }
-
     public void Remove(Component component)
     {
         if (component == null || !Components.Remove(component))
@@ -306,9 +291,6 @@ public class Entity : IEnumerable<Component>
                 return found;
         return null;
     }
-
-    public IEnumerator<Component> GetEnumerator() => Components.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
 public class Component
@@ -332,7 +314,6 @@ public class Component
     public virtual void Update() { }
     public virtual void Render() { }
     public void RemoveSelf() => Entity?.Remove(this);
-    public T SceneAs<T>() where T : Scene => Scene as T;
 }
 
 public class BitTag

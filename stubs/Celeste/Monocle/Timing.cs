@@ -19,7 +19,7 @@ public class SwapImmediately
 /// </summary>
 public class Coroutine : Component
 {
-    public bool Finished, RemoveOnComplete;
+    public bool RemoveOnComplete;
     private readonly Stack<IEnumerator> enumerators = new();
     private float waitTimer;
 
@@ -56,7 +56,6 @@ public class Coroutine : Component
             }
             return;
         }
-        Finished = true;
         Active = false;
         if (RemoveOnComplete)
             RemoveSelf();

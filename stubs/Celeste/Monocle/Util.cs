@@ -88,8 +88,6 @@ public class Camera
 {
     public Vector2 position;
     public Vector2 Position { get => position; set => position = value; }
-    public float X { get => position.X; set => position.X = value; }
-    public float Y { get => position.Y; set => position.Y = value; }
 }
 
 public class StateMachine : Component
