@@ -33,19 +33,23 @@ public static class ModLoader
     {
         string yaml = File.ReadAllText(Path.Combine(folder, "everest.yaml"));
         string name = Regex.Match(yaml, @"Name:\s*(\S+)").Groups[1].Value, dll = Regex.Match(yaml, @"DLL:\s*(\S+)").Groups[1].Value;
-        Assembly assembly;
-        try
+        // An assembly already known by name (a test references the mods) is used as it is; else it is read from the mod's folder.
+        static Assembly Load(string path)
         {
-            assembly = Assembly.Load(Path.GetFileNameWithoutExtension(dll));
+            try
+            {
+                return Assembly.Load(Path.GetFileNameWithoutExtension(path));
+            }
+            catch (FileNotFoundException)
+            {
+                return Assembly.LoadFrom(path);
+            }
         }
-        catch (FileNotFoundException)
-        {
-            assembly = Assembly.LoadFrom(Path.Combine(folder, dll));
-        }
-        // The helper mods it depends on (their DLLs beside its own) are loaded with it, so their entities can be placed.
+        Assembly assembly = Load(Path.Combine(folder, dll));
+        // The helper mods it depends on lie beside its DLL: they are loaded with it, so their entities can be placed.
         foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
-            try { Assembly.Load(reference); }
-            catch (FileNotFoundException) { if (File.Exists(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll"))) Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll")); }
+            if (File.Exists(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll")))
+                Load(Path.Combine(Path.GetDirectoryName(assembly.Location), reference.Name + ".dll"));
         Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(EverestModule)) && !t.IsAbstract);
         EverestModule module = (EverestModule)Activator.CreateInstance(type);
         module._Settings = (EverestModuleSettings)Activator.CreateInstance(module.SettingsType ?? typeof(EverestModuleSettings));
