@@ -48,7 +48,6 @@ public class Coroutine : Component
             {
                 case int seconds: waitTimer = seconds; break;
                 case float seconds: waitTimer = seconds; break;
-                case double seconds: waitTimer = (float)seconds; break;
                 case SwapImmediately swap:
                     enumerators.Push(swap.Inner);
                     continue;
@@ -156,21 +155,17 @@ public class Shaker : Component
 {
     public Vector2 Value;
     public float Timer;
-    public bool RemoveOnFinish;
     private bool on;
     private float interval;
 
     public Shaker(bool on = true) : base(true, false) => this.on = on;
 
-    public Shaker ShakeFor(float seconds, bool removeOnFinish)
+    public Shaker ShakeFor(float seconds, bool removeOnFinish = false)
     {
         on = true;
         Timer = seconds;
-        RemoveOnFinish = removeOnFinish;
         return this;
     }
-
-    public Shaker ShakeFor(float seconds) => ShakeFor(seconds, false);
 
     public override void Update()
     {
@@ -181,8 +176,6 @@ public class Shaker : Component
             {
                 on = false;
                 Value = Vector2.Zero;
-                if (RemoveOnFinish)
-                    RemoveSelf();
                 return;
             }
         }
