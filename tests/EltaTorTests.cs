@@ -116,6 +116,16 @@ public class EltaTorTests
         Assert.NotEqual(11, p.StateMachine.State);
     }
 
+    [Fact]
+    public void ADashBeforeTheSongStartsEndsTheGameWithoutIt()
+    {
+        using Game game = StartRhythm();
+        game.Press("dash");
+        game.Frames(60);
+        Assert.Empty(game.Level.Entities.FindAll<Arrow>());
+        Assert.False(game.Printed("sound event:/Alnetix_FinalCountdown"));
+    }
+
     [Theory]
     [InlineData("left", "left")]
     [InlineData("down", "down")]

@@ -152,6 +152,7 @@ public class ObneLorTests
         g.Frames(200, "right");
         Assert.Null(g.Get<KeyCutscene>());
         Assert.False(g.Get<SolArtifact>().Activated);
+        Assert.Equal(Vector2.Zero, g.Get<SolArtifact>().shaker.Value);
         Assert.Equal(0, g.Player.StateMachine.State);
     }
 
@@ -230,10 +231,13 @@ public class ObneLorTests
     {
         using Game g = Map(Switch + ",{'name':'ObneLor/SolCrumbler','x':140,'y':152,'width':32,'height':16}");
         SolCrumbler crumbler = g.Get<SolCrumbler>();
+        g.Frames(10);
+        Assert.Equal(Vector2.Zero, crumbler.shaker.Value);
         PressSwitch(g);
         g.Frames(20);
         Assert.True(crumbler.shaker.Timer > 0f && crumbler.Collidable);
         g.Frames(60);
+        Assert.Equal(1f, crumbler.activationPercent);
         Assert.Equal(4, FramesOf("debris_stone").Length);
         Assert.False(crumbler.Collidable);
         Assert.Equal(150, crumbler.Depth);

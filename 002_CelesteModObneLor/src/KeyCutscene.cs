@@ -172,7 +172,7 @@ public class KeyCutscene : CutsceneEntity {
                 // each key.
                 Add(l = new VertexLight(Color.White, 1f, 32, 48)
                 {
-                    Position = Sol.Position - keys[r].Position
+                    Position = keys[r].Position - Sol.Position
                 });
                 lights.Add(l);
                 Level.Add(new AbsorbOrb(keys[r].Position, lmfao));

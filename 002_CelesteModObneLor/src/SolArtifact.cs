@@ -70,7 +70,7 @@ public class SolArtifact : Entity
 
         Collider = new Hitbox(128, 64, -64, -4);
 
-        Add(shaker = new Shaker());
+        Add(shaker = new Shaker(false));
 
         br = GFX.Game["objects/BreezeContest2024/calsanor/br"];
         bit_a = GFX.Game["objects/BreezeContest2024/calsanor/bit_a"];

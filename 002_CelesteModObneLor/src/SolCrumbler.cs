@@ -40,7 +40,7 @@ public class SolCrumbler : Solid
         }
         center = GFX.Game["objects/BreezeContest2024/calsanor/SolCrumbler/center"];
 
-        Add(shaker = new Shaker());
+        Add(shaker = new Shaker(false));
         Add(occlude = new LightOcclude(1f));
 
         // A random phase keeps blocks from pulsing in sync.
@@ -128,6 +128,8 @@ public class SolCrumbler : Solid
             activationPercent = p;
             yield return null;
         }
+        bloom.Alpha = 1f;
+        activationPercent = 1f;
         yield return 0.2f;
         Audio.Play(SFX.EventnameByHandle("event:/game/04_cliffside/arrowblock_break"), Position);
         yield return 0.2f;

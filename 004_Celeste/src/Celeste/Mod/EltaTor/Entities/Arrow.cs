@@ -104,9 +104,8 @@ public class Arrow : Entity
 
         Position.Y += arrowSpeed * Engine.DeltaTime;
 
-        // An exact float equality, so the highlight only triggers if the position lands exactly on
-        // that value.
-        if (Position.Y == player.Position.Y + rhythmGame.hitAreaTop - 1f)
+        // The highlight triggers on the frame the note crosses one pixel above the hit zone.
+        if (Position.Y >= player.Position.Y + rhythmGame.hitAreaTop - 1f && Position.Y - arrowSpeed * Engine.DeltaTime < player.Position.Y + rhythmGame.hitAreaTop - 1f)
         {
             sprite.Play("highlight");
         }
@@ -134,8 +133,8 @@ public class Arrow : Entity
                     throw new System.InvalidOperationException("Not a valid direction. (actual value: " + direction + ")");                    
             }
 
-            // check for player button press
-            if (button.Pressed && !button.Repeating)
+            // check for player button press on a note still moving
+            if (button.Pressed && !button.Repeating && arrowSpeed > 0f)
             {
                 // continue arrow length
                 if (hasLength)

@@ -110,6 +110,7 @@ public class GolfScoreDisplay : Entity
                         EltaTorModule.SaveData.CourseThreeBestScore = totalScore;
                         break;
                 }
+                bestScore = totalScore;
             }
         }
     }

@@ -112,6 +112,8 @@ public class RhythmGame : Entity
         dancing = true;
         // The song starts 0.85 seconds after all arrows spawn.
         yield return (0.85f);
+        // A dash during the delay has already finished the game, so no song is started.
+        if (!dancing) yield break;
         this.Add(song = new SoundSource("event:/Alnetix_FinalCountdown"));
         yield break;
     }

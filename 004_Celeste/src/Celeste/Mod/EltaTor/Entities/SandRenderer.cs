@@ -85,6 +85,11 @@ public class SandRenderer : Entity
                 particles[i].Approach = Calc.Approach(particles[i].Approach, 5f, Engine.DeltaTime * 16f);
             }
         }
+        // Once every point has faded out, the burst is done.
+        if (Array.TrueForAll(particles, p => p.Percent >= 1f))
+        {
+            RemoveSelf();
+        }
     }
 
     public override void Render()
