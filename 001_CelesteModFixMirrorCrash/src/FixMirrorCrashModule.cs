@@ -44,7 +44,7 @@ public class FixMirrorCrashModule : EverestModule
         if (cursor.TryGotoNext(
             instr => instr.MatchLdloc1(),
             instr => instr.MatchLdfld<NPC>("Sprite"),
-            instr => instr.MatchBrfalse(out ILLabel label) && (object)label.Target == (object)npcIsNull.Target))
+            instr => instr.MatchBrfalse(out ILLabel label) && label.Target == npcIsNull.Target))
         {
             Logger.Debug("FixMirrorCrash", "Found NPC.Sprite != null - the patch has probably already been applied by Everest.");
             return;

@@ -64,8 +64,8 @@ public class HeartCutscene : CutsceneEntity {
             yield return null;
         }
         for (float i = 0f; i < 1f; i += Engine.DeltaTime * 1.8f) {
-            sol.FlashPercent = Ease.SineInOut.Invoke(1f-i);
-            sol.heartalpha = Calc.Map(Ease.SineInOut.Invoke(i), 0f, 1f, 1f, 0.4f);
+            sol.FlashPercent = Ease.SineInOut(1f-i);
+            sol.heartalpha = Calc.Map(Ease.SineInOut(i), 0f, 1f, 1f, 0.4f);
             yield return null;
         }
         yield return 1.5f;

@@ -52,7 +52,7 @@ public class KeyCutscene : CutsceneEntity {
             // four Key followers; fewer will throw.
             if (!killedKeys) {
                 killedKeys = true;
-                List<Key> keys = player.Leader.Followers.Where(f => f.Entity is Key).Select(f => (f.Entity) as Key).ToList();
+                List<Key> keys = player.Leader.Followers.Where(f => f.Entity is Key).Select(f => f.Entity as Key).ToList();
                 for (int i = 0; i < 4; i++) {
                     keys[i].RegisterUsed();
                     keys[i].RemoveSelf();
@@ -64,8 +64,8 @@ public class KeyCutscene : CutsceneEntity {
             Sol.Activated = true;
             Sol.ActivationPercent = 1f;
             Sol.RotationSpeed = 1.5f;
-            foreach (Entity ptr in Scene.Entities.Where(e => e is AbsorbOrb)) {
-                (ptr as AbsorbOrb).RemoveSelf();
+            foreach (Entity orb in Scene.Entities.Where(e => e is AbsorbOrb)) {
+                orb.RemoveSelf();
             }
             level.Session.SetFlag("sol_activated",true);
             sound.Stop(true);
@@ -112,10 +112,10 @@ public class KeyCutscene : CutsceneEntity {
         // animated.
         keys[index].follower.MoveTowardsLeader = false;
         for (float i = 0f; i < 1f; i += Engine.DeltaTime / 1.25f) {
-            Vector2 dest = Sol.Position + new Vector2(MathF.Cos(Ease.CubeInOut.Invoke(i) * 9.424778f + MathF.PI / 2 * index) * 24, MathF.Sin(Ease.CubeInOut.Invoke(i) * 9.424778f + MathF.PI / 2 * index) * 24);
+            Vector2 dest = Sol.Position + new Vector2(MathF.Cos(Ease.CubeInOut(i) * 9.424778f + MathF.PI / 2 * index) * 24, MathF.Sin(Ease.CubeInOut(i) * 9.424778f + MathF.PI / 2 * index) * 24);
 
-            keys[index].Position = Vector2.Lerp(start,dest,Ease.CubeInOut.Invoke(i));
-            keys[index].sprite.Rate = 1f + Ease.CubeInOut.Invoke(i) * 2f;
+            keys[index].Position = Vector2.Lerp(start,dest,Ease.CubeInOut(i));
+            keys[index].sprite.Rate = 1f + Ease.CubeInOut(i) * 2f;
             yield return null;
         }
         yield break;
@@ -146,7 +146,7 @@ public class KeyCutscene : CutsceneEntity {
         yield return 0.7f;
         // Keys are read from the player's followers at this moment; count decides how many orbit
         // and how many are consumed.
-        keys = player.Leader.Followers.Where(f => f.Entity is Key).Select(f => (f.Entity) as Key).ToList();
+        keys = player.Leader.Followers.Where(f => f.Entity is Key).Select(f => f.Entity as Key).ToList();
         int count = keys.Count;
         sound.Play("event:/game/03_resort/key_unlock");
         for(int r = 0; r < count; r++) {

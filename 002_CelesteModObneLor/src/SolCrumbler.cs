@@ -118,8 +118,7 @@ public class SolCrumbler : Solid
         // The delay lets the caller stagger several crumblers.
         yield return time;
 
-        BloomPoint bloomPoint = new(0f, 12f) { Position = new(Width / 2, Height / 2) };
-        BloomPoint bloom = bloomPoint;
+        BloomPoint bloom = new(0f, 12f) { Position = new(Width / 2, Height / 2) };
         Add(bloom);
         shaker.ShakeFor(0.75f, false);
         for (float p = 0; p < 1f; p += Engine.DeltaTime * 4f)

@@ -20,15 +20,15 @@ namespace Celeste.Mod.ObneLor {
             base.Render();
             // The panel rises by 8 pixels and fades in as displayPercent goes from 0 to 1. The -1
             // scale mirrors the right bracket.
-            parent.br.DrawCentered(new Vector2(X - 16, Y + 64 - 8 * Ease.SineInOut.Invoke(parent.displayPercent)),Color.White*Ease.SineInOut.Invoke(parent.displayPercent));
-            parent.br.DrawCentered(new Vector2(X + 16, Y + 64 - 8 * Ease.SineInOut.Invoke(parent.displayPercent)), Color.White * Ease.SineInOut.Invoke(parent.displayPercent),-1f);
+            parent.br.DrawCentered(new Vector2(X - 16, Y + 64 - 8 * Ease.SineInOut(parent.displayPercent)),Color.White*Ease.SineInOut(parent.displayPercent));
+            parent.br.DrawCentered(new Vector2(X + 16, Y + 64 - 8 * Ease.SineInOut(parent.displayPercent)), Color.White * Ease.SineInOut(parent.displayPercent),-1f);
             for (int i = 0; i < 4; i++) {
                 if (i < parent.count) {
                     // Slots sit at x offsets -12, -4, 4 and 12; a count above 4 still draws only
                     // four.
-                    parent.bit_b.DrawCentered(new Vector2(X + 4 - 16 + 8 * i, Y + 64 - 8 * Ease.SineInOut.Invoke(parent.displayPercent)), Color.White * Ease.SineInOut.Invoke(parent.displayPercent));
+                    parent.bit_b.DrawCentered(new Vector2(X + 4 - 16 + 8 * i, Y + 64 - 8 * Ease.SineInOut(parent.displayPercent)), Color.White * Ease.SineInOut(parent.displayPercent));
                 } else {
-                    parent.bit_a.DrawCentered(new Vector2(X + 4 - 16 + 8 * i, Y + 64 - 8 * Ease.SineInOut.Invoke(parent.displayPercent)), Color.White * Ease.SineInOut.Invoke(parent.displayPercent));
+                    parent.bit_a.DrawCentered(new Vector2(X + 4 - 16 + 8 * i, Y + 64 - 8 * Ease.SineInOut(parent.displayPercent)), Color.White * Ease.SineInOut(parent.displayPercent));
                 }
             }
 

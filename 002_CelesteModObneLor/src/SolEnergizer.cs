@@ -96,7 +96,7 @@ public class SolEnergizer : Solid
     /// </summary>
     private static string SurfaceIndex_GetPathFromIndex(On.Celeste.SurfaceIndex.orig_GetPathFromIndex orig, int key)
     {
-        string result = orig.Invoke(key);
+        string result = orig(key);
 
         if (Engine.Scene is Level && (Engine.Scene as Level).Session.Area.SID is "BreezeContest2024/1-Submissions/calsanor")
         {

@@ -120,7 +120,6 @@ public class JoyrideHelperModule : EverestModule {
 				// The pause menu is closed first, so the slowdown runs in the unpaused level.
 				menu.OnCancel.Invoke();
 
-				Vector2 cameraTarget = level.Camera.Position - level.LevelOffset;
 				player.Add(new Coroutine(Timestop_routine(level, player), true));
 			}
 		});

@@ -38,7 +38,7 @@ public class FishingSpot : Entity
     {
         // The talk zone covers the whole hitbox and its indicator sits at the centre; facing is
         // not required.
-        Add(talkIndicator = new TalkComponent(new Rectangle(0, 0, (int) Collider.Width, (int) Collider.Height), new Vector2(0.5f * Collider.Width, 0.5f * Collider.Height), new Action<Player>(OnEnter))
+        Add(talkIndicator = new TalkComponent(new Rectangle(0, 0, (int) Collider.Width, (int) Collider.Height), new Vector2(0.5f * Collider.Width, 0.5f * Collider.Height), OnEnter)
         {
             Enabled = true,
             Visible = true,
@@ -111,7 +111,7 @@ public class FishingSpot : Entity
             }
             // Holding jump accelerates the pointer upward toward -50 px/s, otherwise it falls
             // toward 50 px/s, changing by at most 400 px/s per second.
-            vSpeedPointer = Calc.Approach(vSpeedPointer, ((Input.Jump.Check) ? -50f : 50f), 400f * Engine.DeltaTime);
+            vSpeedPointer = Calc.Approach(vSpeedPointer, Input.Jump.Check ? -50f : 50f, 400f * Engine.DeltaTime);
             pointer.Position.Y = Math.Min(pointerStartPosition.Y, Math.Max(pointerStartPosition.Y-29, pointer.Position.Y + vSpeedPointer * Engine.DeltaTime));
 
             // A fresh random target each frame makes the bar jitter; the velocity eases toward it

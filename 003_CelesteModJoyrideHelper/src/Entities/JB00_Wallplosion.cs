@@ -48,12 +48,11 @@ public class JB00_Wallplosion : CutsceneEntity
 			e.lifeTimer = 5;
 			e.rotateSign = -1;
 			// Each piece flies outward along the direction from the player to its spawn point.
-			e.speed = (pos - player.Position);
+			e.speed = pos - player.Position;
 			e.speed.Normalize();
 			
-			Debris f = e;
 			// Each vertical collision halves the piece's speed.
-			f.collideV += data => {
+			e.collideV += data => {
 				e.speed *= 0.5f;
 			};
 			// Each axis is scaled separately by 100 to 400, which bends the flight direction.

@@ -66,11 +66,10 @@ public class EltaTorModule : EverestModule {
         // late-injected our sprites into the normal player sprite animations.
         Dictionary<string, Sprite.Animation> animations = GFX.SpriteBank.SpriteData[id].Sprite.Animations;
         foreach (KeyValuePair<string, Sprite.Animation> item in GFX.SpriteBank.SpriteData["Alnetix_playerGolf"].Sprite.Animations) {
-            string s = item.Key;
             // Existing animations win; golf ones only fill gaps, so vanilla names are never
             // overwritten.
-            if (!animations.ContainsKey(s))
-                animations[s] = item.Value;
+            if (!animations.ContainsKey(item.Key))
+                animations[item.Key] = item.Value;
         }
     }
 }

@@ -154,7 +154,7 @@ public class Arrow : Entity
 
             // A hold ends on release, or after noteLength / speed seconds: a 125 pixel trail lasts
             // 2 seconds.
-            if ((button.Released && noteHeld) || (heldTimer > ((noteLength / heldSpeed))))
+            if ((button.Released && noteHeld) || (heldTimer > noteLength / heldSpeed))
             {
                 heldTimer = 0f;
                 noteHeld = false;

@@ -48,7 +48,7 @@ namespace Celeste.Mod.EltaTor.Entities
             : base(data, offset, GetSession())
         {
             // TransitionUpdate keeps the fall sequence running during a screen transition.
-            Tag = (int)Tags.TransitionUpdate;
+            Tag = Tags.TransitionUpdate;
             Add(sprite = GFX.SpriteBank.Create("ghost_door"));
             // The sprite is drawn around its centre, so it is placed at the middle of the block.
             sprite.Position = new Vector2(Width, Height) / 2;
@@ -164,7 +164,7 @@ namespace Celeste.Mod.EltaTor.Entities
 
                     // The block is removed once its top is more than 16 px below the room, or when
                     // it rests on a solid just under the room's bottom edge.
-                    if (this.Top > (float)(level.Bounds.Bottom + 16) || (this.Top > (float)(level.Bounds.Bottom - 1) && CollideCheck<Solid>(this.Position + new Vector2(0.0f, 1f))))
+                    if (this.Top > level.Bounds.Bottom + 16 || (this.Top > level.Bounds.Bottom - 1 && CollideCheck<Solid>(this.Position + new Vector2(0.0f, 1f))))
                     {
                         this.Collidable = this.Visible = false;
                         yield return 0.2f;

@@ -257,7 +257,6 @@ public class GolfBall : Actor {
     }
 
     public void ResetUI() {
-        Player player = SceneAs<Level>().Tracker.GetEntity<Player>();
         golfing = false;
         golfUI_bar.Scale.X = 1f;
         golfUIEntity.RemoveSelf();
@@ -501,7 +500,7 @@ public class GolfBall : Actor {
             holeTimerState = false;
             holeTimer = 0;
         }
-        if (holeTimerState == true) {
+        if (holeTimerState) {
             holeTimer += Engine.DeltaTime;
         }
         if (holeTimer > 0.7 && CollideCheck<GolfHoleTrigger>()) {
@@ -513,7 +512,7 @@ public class GolfBall : Actor {
             player.StateMachine.State = 11;
         }
         if (player.Sprite.CurrentAnimationID == "golf_swing") {
-            if (!(player.OnGround() && !Input.DashPressed && !Input.Jump && (int)Input.MoveX == 0) || (int)Input.MoveY != 0) {
+            if (!(player.OnGround() && !Input.DashPressed && !Input.Jump && Input.MoveX == 0) || Input.MoveY != 0) {
                 Cancelled();
             }
         }

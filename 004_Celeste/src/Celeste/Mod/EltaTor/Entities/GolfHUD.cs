@@ -23,7 +23,7 @@ public class GolfHUD : Entity
 
     public GolfHUD()
     {
-        Tag = (int)TagsExt.SubHUD;
+        Tag = TagsExt.SubHUD;
 
         texture = new Image(GFX.Game["objects/Golf/BreezeContest2024/Alnetix/fore"]);
     }

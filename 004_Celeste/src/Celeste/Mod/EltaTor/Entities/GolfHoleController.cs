@@ -21,7 +21,7 @@ public class GolfHoleController : Entity
 
     public GolfHoleController(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
-        Tag = (int)TagsExt.SubHUD;
+        Tag = TagsExt.SubHUD;
         par = data.Int("Par");
         holeNumber = data.Int("HoleNumber");
         courseNumber = data.Int("CourseNumber");

@@ -30,7 +30,7 @@ public class GolfScoreDisplay : Entity
 
     public GolfScoreDisplay(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
-        Tag = (int)TagsExt.SubHUD;
+        Tag = TagsExt.SubHUD;
         courseNumber = data.Int("CourseNumber");
         bestScoreOnly = data.Bool("DisplayBestScoreOnly");
     }
@@ -63,14 +63,11 @@ public class GolfScoreDisplay : Entity
                 break;
         }
 
-        foreach(var (keey, value) in courseScores)
+        foreach (var (_, score) in courseScores)
         {
-            int K = keey;
-            int V = value;
-
             // Stored values are added straight into the total, so they act as scores relative to
             // par.
-            totalScore += V;
+            totalScore += score;
             holeCount++;
         }
 
@@ -134,14 +131,12 @@ public class GolfScoreDisplay : Entity
         }
         else
         {
-            foreach (var (kay, value) in courseScores)
+            foreach (var (hole, score) in courseScores)
             {
-                int K = kay;
-                int V = value;
                 // Each entry moves down one rowPadding; rowPaddingCount is the running row index
                 // for this frame.
-                ActiveFont.DrawOutline($"Hole {K} ", (Position - Calc.Floor(level.Camera.Position) + new Vector2(0f, rowPadding * rowPaddingCount)) * 6f, Vector2.Zero, new Vector2(scale), Color.White, 2f, Color.Black);
-                ActiveFont.DrawOutline(Math.Sign(V) >= 0 ? $"+{V}" : $"{V}", (Position - Calc.Floor(level.Camera.Position) + new Vector2(40, rowPadding * rowPaddingCount)) * 6f, new Vector2(.5f, 0f), new Vector2(scale), Math.Sign(V) > 0 ? Color.LightPink : Math.Sign(V) < 0 ? Color.LightGreen : Color.White, 2f, Color.Black);
+                ActiveFont.DrawOutline($"Hole {hole} ", (Position - Calc.Floor(level.Camera.Position) + new Vector2(0f, rowPadding * rowPaddingCount)) * 6f, Vector2.Zero, new Vector2(scale), Color.White, 2f, Color.Black);
+                ActiveFont.DrawOutline(Math.Sign(score) >= 0 ? $"+{score}" : $"{score}", (Position - Calc.Floor(level.Camera.Position) + new Vector2(40, rowPadding * rowPaddingCount)) * 6f, new Vector2(.5f, 0f), new Vector2(scale), Math.Sign(score) > 0 ? Color.LightPink : Math.Sign(score) < 0 ? Color.LightGreen : Color.White, 2f, Color.Black);
                 rowPaddingCount++;
             }
             ActiveFont.DrawOutline("Total Score: ", (Position - Calc.Floor(level.Camera.Position) + new Vector2(10, rowPadding * rowPaddingCount)) * 6f, new Vector2(.5f, 0f), new Vector2(scale), Color.White, 2f, Color.Black);

@@ -11,13 +11,13 @@ public class GolfUIArrow : Entity
 {
     public GolfUIArrow()
     {
-        AddTag((int)TagsExt.SubHUD);
+        AddTag(TagsExt.SubHUD);
     }
     public override void Update()
     {
         base.Update();
 
-        Level level = (Scene as Level);
+        Level level = Scene as Level;
 
         GolfBall ball = level.Tracker.GetEntity<GolfBall>();
 
@@ -30,6 +30,6 @@ public class GolfUIArrow : Entity
         Vector2 cameraOffset = Calc.Floor(level.Camera.Position);
         // Sub-HUD space is six times game space; a ball at (100, 50) with camera at (0, 0) maps to
         // (591, 291).
-        Position = ((ball.Position - cameraOffset + new Vector2(-1.5f, -1.5f)) * 6f);
+        Position = (ball.Position - cameraOffset + new Vector2(-1.5f, -1.5f)) * 6f;
     }
 }

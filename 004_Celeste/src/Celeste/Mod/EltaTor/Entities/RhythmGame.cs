@@ -4,7 +4,6 @@ using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
 
-#nullable disable
 namespace Celeste.Mod.EltaTor.Entities;
 
 [CustomEntity("EltaTor/RhythmGame")]
@@ -111,7 +110,7 @@ public class RhythmGame : Entity
         }
         dancing = true;
         // The song starts 0.85 seconds after all arrows spawn.
-        yield return (0.85f);
+        yield return 0.85f;
         // A dash during the delay has already finished the game, so no song is started.
         if (!dancing) yield break;
         this.Add(song = new SoundSource("event:/Alnetix_FinalCountdown"));
@@ -138,10 +137,6 @@ public class RhythmGame : Entity
             if (Input.DashPressed)
             {
                 Finished();
-            }
-            if (Input.DashPressed)
-            {
-                this.Finished();
             }
             // Checked in this order, so a diagonal lights only one lane; positive MoveY is down.
             if (Input.MoveX.Value == -1)

@@ -40,7 +40,7 @@ public class SandRenderer : Entity
         for (int i = 0; i < particles.Length; i++)
         {
             // Each point starts within one pixel of the spawn position.
-            particles[i].Position = Position + new Vector2((float)Calc.Range(Calc.Random, -1, 1), (float)Calc.Range(Calc.Random, -1, 1));
+            particles[i].Position = Position + new Vector2(Calc.Range(Calc.Random, -1, 1), Calc.Range(Calc.Random, -1, 1));
             particles[i].Color = Calc.Choose<Color>(Calc.Random, sandColours);
             particles[i].Timer = Calc.NextFloat(Calc.Random);
             // Lifetime in seconds; Percent reaches 1 at the end of it.

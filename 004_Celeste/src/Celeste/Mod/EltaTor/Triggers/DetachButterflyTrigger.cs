@@ -22,7 +22,7 @@ public class DetachButterflyTrigger : Trigger
         base.Added(scene);
         // Butterflies fly to the room's centre, computed once when the trigger is added.
         Point point = SceneAs<Level>().Bounds.Center;
-        Target = new Vector2((float)point.X, (float)point.Y);
+        Target = new Vector2(point.X, point.Y);
     }
 
     public override void OnEnter(Player player)
@@ -47,8 +47,7 @@ public class DetachButterflyTrigger : Trigger
     private IEnumerator orig_DetatchFollower(Follower follower)
     {
         Leader leader = follower.Leader;
-        Entity entity = follower.Entity;
-        Butterfly butterfly = entity as Butterfly;
+        Butterfly butterfly = follower.Entity as Butterfly;
         if (butterfly == null)
             yield break;
 
@@ -60,27 +59,25 @@ public class DetachButterflyTrigger : Trigger
         butterfly.Collidable = false;
 
         string colour = butterfly.Colour;
-        Vector2 randomPos;
+        Vector2 flyAway;
         // Each colour lands in its own corner 40 pixels from the centre; any other colour throws.
         switch (colour)
         {
             case "Blue":
-                randomPos = new Vector2(-40f, -40f);
+                flyAway = new Vector2(-40f, -40f);
                 break;
             case "Green":
-                randomPos = new Vector2(40f, -40f);
+                flyAway = new Vector2(40f, -40f);
                 break;
             case "Yellow":
-                randomPos = new Vector2(-40f, 40f);
+                flyAway = new Vector2(-40f, 40f);
                 break;
             case "Red":
-                randomPos = new Vector2(40f, 40f);
+                flyAway = new Vector2(40f, 40f);
                 break;
             default:
                 throw new System.InvalidOperationException("Encountered an unexpected colour! " + butterfly.Colour);
         }
-
-        Vector2 flyAway = randomPos;
 
         Audio.Play("event:/game/02_old_site/theoselfie_photo_filter", butterfly.Position);
         Vector2 from = butterfly.Position;
