@@ -30,7 +30,7 @@ public class HeartCutscene : CutsceneEntity {
     public override void OnEnd(Level level) {
         level.Session.SetFlag("heartcutscene_cam",false);
         player.ForceCameraUpdate = false;
-        player.StateMachine.State = 0;
+        player.StateMachine.State = Player.StNormal;
         level.Session.SetFlag("heartcutscene_actualheart",true);
         sol.heartalpha = 0.4f;
     }
@@ -44,8 +44,8 @@ public class HeartCutscene : CutsceneEntity {
         while (!player.onGround) {
             yield return null;
         }
-        // State 11 is the player's dummy state, which removes control for the cutscene.
-        player.StateMachine.State = 11;
+        // The dummy state removes control for the cutscene.
+        player.StateMachine.State = Player.StDummy;
         player.ForceCameraUpdate = true;
         yield return 1f;
         level.Session.SetFlag("heartcutscene_cam", true);

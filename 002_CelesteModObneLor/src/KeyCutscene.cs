@@ -40,7 +40,7 @@ public class KeyCutscene : CutsceneEntity {
     /// would otherwise have produced.
     /// </summary>
     public override void OnEnd(Level level) {
-        player.StateMachine.State = 0;
+        player.StateMachine.State = Player.StNormal;
         player.ForceCameraUpdate = false;
         Level.Session.SetFlag("sol_camera_target", false);
         Level.Session.SetFlag("sol_camera_target_crumb", false);
@@ -103,8 +103,8 @@ public class KeyCutscene : CutsceneEntity {
     }
 
     /// <summary>
-    /// Moves one key into an orbit of radius 24 around the relic over 1.25 seconds. 9.424778 is 3π,
-    /// so each key sweeps one and a half turns; index·π/2 spaces four keys a quarter turn apart.
+    /// Moves one key into an orbit of radius 24 around the relic over 1.25 seconds. Each key sweeps
+    /// 3π, one and a half turns; index·π/2 spaces four keys a quarter turn apart.
     /// </summary>
     public IEnumerator THEKEYS(int index) {
         Vector2 start = keys[index].Position;
@@ -112,7 +112,7 @@ public class KeyCutscene : CutsceneEntity {
         // animated.
         keys[index].follower.MoveTowardsLeader = false;
         for (float i = 0f; i < 1f; i += Engine.DeltaTime / 1.25f) {
-            Vector2 dest = Sol.Position + new Vector2(MathF.Cos(Ease.CubeInOut(i) * 9.424778f + MathF.PI / 2 * index) * 24, MathF.Sin(Ease.CubeInOut(i) * 9.424778f + MathF.PI / 2 * index) * 24);
+            Vector2 dest = Sol.Position + new Vector2(MathF.Cos(3 * MathF.PI * Ease.CubeInOut(i) + MathF.PI / 2 * index) * 24, MathF.Sin(3 * MathF.PI * Ease.CubeInOut(i) + MathF.PI / 2 * index) * 24);
 
             keys[index].Position = Vector2.Lerp(start,dest,Ease.CubeInOut(i));
             keys[index].sprite.Rate = 1f + Ease.CubeInOut(i) * 2f;
@@ -137,7 +137,7 @@ public class KeyCutscene : CutsceneEntity {
     }
 
     public IEnumerator Cutscene() {
-        player.StateMachine.State = 11;
+        player.StateMachine.State = Player.StDummy;
         player.ForceCameraUpdate = true;
         Level.Session.SetFlag("sol_camera_target", true);
         Audio.SetMusicParam("fade", 0);

@@ -54,7 +54,7 @@ public class FishingSpot : Entity
     private IEnumerator PopUpRoutine(Player player)
         {
             // position the player
-            player.StateMachine.State = 11;
+            player.StateMachine.State = Player.StDummy;
             player.DummyAutoAnimate = false;
             player.Sprite.Play("sitDown");
 
@@ -87,14 +87,14 @@ public class FishingSpot : Entity
 
     /// <summary>
     /// Ends the minigame, either by dash or by a full meter, and hands control back to the player
-    /// in state 0.
+    /// in the normal state.
     /// </summary>
     public void Finished(){
         // bell noise plays on end
         Audio.Play("event:/new_content/game/10_farewell/pico8_flag");
         Player player = SceneAs<Level>().Tracker.GetEntity<Player>();
         player.Remove(sprite, progress, bar, pointer);
-        player.StateMachine.State = 0;
+        player.StateMachine.State = Player.StNormal;
         fishing=false;
 
     }

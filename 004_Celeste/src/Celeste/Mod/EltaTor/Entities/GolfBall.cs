@@ -138,7 +138,7 @@ public class GolfBall : Actor {
     }
     private IEnumerator PopUpRoutine(Player player) {
         Level level = SceneAs<Level>();
-        player.StateMachine.State = 11;
+        player.StateMachine.State = Player.StDummy;
         player.DummyAutoAnimate = false;
         // A player standing exactly on the ball has sign zero, which would be an invalid facing;
         // it defaults to hitting left.
@@ -242,15 +242,15 @@ public class GolfBall : Actor {
         player.Sprite.OnLastFrame = (animationID) => {
             if (animationID == "golf_swing") {
                 player.DummyAutoAnimate = true;
-                player.StateMachine.State = 0;
+                player.StateMachine.State = Player.StNormal;
             }
         };
     }
 
     public void Cancelled() {
         Player player = SceneAs<Level>().Tracker.GetEntity<Player>();
-        if (!(player.StateMachine.State == 2)) {
-            player.StateMachine.State = 0;
+        if (player.StateMachine.State != Player.StDash) {
+            player.StateMachine.State = Player.StNormal;
         }
         player.DummyAutoAnimate = true;
         ResetUI();
@@ -289,7 +289,7 @@ public class GolfBall : Actor {
         if (player == null) {
             yield break;
         }
-        player.StateMachine.State = 11;
+        player.StateMachine.State = Player.StDummy;
         player.DummyAutoAnimate = false;
         player.Sprite.Play("pickUp", false, false);
         yield return 1.5f;
@@ -508,8 +508,8 @@ public class GolfBall : Actor {
         }
         // Outside the tutorial, the player is kept in the scripted state after sinking until the
         // level changes.
-        if (holeComplete && level.Session.Level != "Tutorial" && !(player.StateMachine.State == 11)) {
-            player.StateMachine.State = 11;
+        if (holeComplete && level.Session.Level != "Tutorial" && player.StateMachine.State != Player.StDummy) {
+            player.StateMachine.State = Player.StDummy;
         }
         if (player.Sprite.CurrentAnimationID == "golf_swing") {
             if (!(player.OnGround() && !Input.DashPressed && !Input.Jump && Input.MoveX == 0) || Input.MoveY != 0) {

@@ -62,8 +62,8 @@ public class RhythmGame : Entity
 
     private IEnumerator PopUpRoutine(Player player)
     {
-        // Dummy state freezes the player; Finished sets state 0 to give control back.
-        player.StateMachine.State = 11;
+        // Dummy state freezes the player; Finished sets the normal state to give control back.
+        player.StateMachine.State = Player.StDummy;
         player.DummyAutoAnimate = false;
         player.Sprite.Play("launch");
         // The hit area is attached to the player so it moves with them, and Finished must remove
@@ -126,7 +126,7 @@ public class RhythmGame : Entity
         level.Remove(level.Entities.FindAll<Arrow>());
         // The song is still null if dash comes before it starts.
         this.song?.Stop();
-        entity.StateMachine.State = 0;
+        entity.StateMachine.State = Player.StNormal;
         dancing = false;
     }
 
