@@ -162,8 +162,8 @@ public class KeyCutscene : CutsceneEntity {
         sound.Play("event:/game/07_summit/gem_get");
         // The absorb orbs fly toward this temporary anchor at the relic, which is removed at the
         // end.
-        Entity lmfao = new Entity(Sol.Position);
-        Scene.Add(lmfao);
+        Entity orbTarget = new Entity(Sol.Position);
+        Scene.Add(orbTarget);
         for (int r = 0; r < count; r++) {
             for (int j = 0; j < 3; j++) {
                 VertexLight l;
@@ -175,7 +175,7 @@ public class KeyCutscene : CutsceneEntity {
                     Position = keys[r].Position - Sol.Position
                 });
                 lights.Add(l);
-                Level.Add(new AbsorbOrb(keys[r].Position, lmfao));
+                Level.Add(new AbsorbOrb(keys[r].Position, orbTarget));
             }
             keys[r].RegisterUsed();
             keys[r].RemoveSelf();
@@ -233,7 +233,7 @@ public class KeyCutscene : CutsceneEntity {
 
         yield return 1.5f;
         Level.Session.SetFlag("sol_camera_target_energy", false);
-        lmfao.RemoveSelf();
+        orbTarget.RemoveSelf();
         EndCutscene(Level);
     }
 }

@@ -97,10 +97,10 @@ public class SolArtifact : Entity
             return;
         }
 
-        var follower = Scene.Tracker.GetEntity<Player>();
-        if (follower != null)
+        var player = Scene.Tracker.GetEntity<Player>();
+        if (player != null)
         {
-            count = follower.Leader.Followers.Where(f => f.Entity is Key).Count();
+            count = player.Leader.Followers.Where(f => f.Entity is Key).Count();
         }
     }
 

@@ -76,25 +76,25 @@ public class SolCrumbler : Solid
     {
         // Edges and fill assume width and height are multiples of 8 and at least 16. The four
         // corners are always drawn, even on smaller sizes.
-        int num = (int)(width / 8f);
-        int num2 = (int)(height / 8f);
+        int tilesX = (int)(width / 8f);
+        int tilesY = (int)(height / 8f);
         ninSlice[0, 0].Draw(pos + new Vector2(0f, 0f), Vector2.Zero, color);
         ninSlice[2, 0].Draw(pos + new Vector2(width - 8f, 0f), Vector2.Zero, color);
         ninSlice[0, 2].Draw(pos + new Vector2(0f, height - 8f), Vector2.Zero, color);
         ninSlice[2, 2].Draw(pos + new Vector2(width - 8f, height - 8f), Vector2.Zero, color);
-        for (int i = 1; i < num - 1; i++)
+        for (int i = 1; i < tilesX - 1; i++)
         {
             ninSlice[1, 0].Draw(pos + new Vector2(i * 8, 0f), Vector2.Zero, color);
             ninSlice[1, 2].Draw(pos + new Vector2(i * 8, height - 8f), Vector2.Zero, color);
         }
-        for (int j = 1; j < num2 - 1; j++)
+        for (int j = 1; j < tilesY - 1; j++)
         {
             ninSlice[0, 1].Draw(pos + new Vector2(0f, j * 8), Vector2.Zero, color);
             ninSlice[2, 1].Draw(pos + new Vector2(width - 8f, j * 8), Vector2.Zero, color);
         }
-        for (int k = 1; k < num - 1; k++)
+        for (int k = 1; k < tilesX - 1; k++)
         {
-            for (int l = 1; l < num2 - 1; l++)
+            for (int l = 1; l < tilesY - 1; l++)
             {
                 ninSlice[1, 1].Draw(pos + new Vector2(k, l) * 8f, Vector2.Zero, color);
             }

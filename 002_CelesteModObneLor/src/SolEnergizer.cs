@@ -30,8 +30,8 @@ public class SolEnergizer : Solid
         // Collision stays off until Insta or the end of Sequence turns it on.
         Collidable = false;
 
-        var block = GFX.Game["objects/BreezeContest2024/calsanor/SolEnergizer/outline"];
-        var outline = GFX.Game["objects/BreezeContest2024/calsanor/SolEnergizer/block"];
+        var outline = GFX.Game["objects/BreezeContest2024/calsanor/SolEnergizer/outline"];
+        var block = GFX.Game["objects/BreezeContest2024/calsanor/SolEnergizer/block"];
 
         ninBlock = new MTexture[3, 3];
         ninOutline = new MTexture[3, 3];
@@ -223,15 +223,15 @@ public class SolEnergizer : Solid
         // position never moves.
         Position += shaker.Value;
 
-        DrawBlockStyle(Position, Width, Height, active ? ninOutline : ninBlock, color);
+        DrawBlockStyle(Position, Width, Height, active ? ninBlock : ninOutline, color);
                 
         // Repeats each second. In the first half, lines grow outward from each edge midpoint. In
         // the second half, each segment shrinks toward its corner and vanishes.
-        float _ = lineTimer % 1f;
+        float phase = lineTimer % 1f;
 
-        if (_ < 0.5f)
+        if (phase < 0.5f)
         {
-            float progress = Ease.SineOut(_ * 2f);
+            float progress = Ease.SineOut(phase * 2f);
 
             Draw.Line(new Vector2(CenterX, Y), new Vector2(CenterX + Width / 2 * progress, Y), color2);
             Draw.Line(new Vector2(CenterX - Width / 2 * progress, Y), new Vector2(CenterX, Y), color2);
@@ -245,7 +245,7 @@ public class SolEnergizer : Solid
 
         else
         {
-            float progress = Ease.SineOut(_ * 2 - 1);
+            float progress = Ease.SineOut(phase * 2 - 1);
 
             Draw.Line(Position, new Vector2(X + Width / 2 * (1 - progress), Y), color2);
             Draw.Line(new Vector2(CenterX + Width / 2 * progress, Y), new Vector2(Right, Y), color2);

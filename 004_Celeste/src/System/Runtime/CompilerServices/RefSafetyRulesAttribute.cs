@@ -8,5 +8,5 @@ internal sealed class RefSafetyRulesAttribute : System.Attribute
 	/// </summary>
 	public readonly int Version;
 
-	public RefSafetyRulesAttribute(int f) => Version = f;
+	public RefSafetyRulesAttribute(int version) => Version = version;
 }

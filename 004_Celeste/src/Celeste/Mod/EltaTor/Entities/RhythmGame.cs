@@ -98,7 +98,7 @@ public class RhythmGame : Entity
         {
             // Lanes sit 16 units apart, centred on the player: left -24, down -8, up +8, right
             // +24.
-            var arrowType = chartDirections[i] switch
+            var arrow = chartDirections[i] switch
             {
                 "L" => new Arrow(new Vector2(spawnHeight.X - 24f, spawnHeight.Y), "left", chartOffsets[i] * 8, heldLengths[i] * 8, this, songTempo),
                 "D" => new Arrow(new Vector2(spawnHeight.X - 8f, spawnHeight.Y), "down", chartOffsets[i] * 8, heldLengths[i] * 8, this, songTempo),
@@ -106,7 +106,7 @@ public class RhythmGame : Entity
                 "R" => new Arrow(new Vector2(spawnHeight.X + 24f, spawnHeight.Y), "right", chartOffsets[i] * 8, heldLengths[i] * 8, this, songTempo),
                 _ => throw new InvalidOperationException("Oopsie! You did a boo boo..."),
             };
-            base.Scene.Add(arrowType);
+            base.Scene.Add(arrow);
         }
         dancing = true;
         // The song starts 0.85 seconds after all arrows spawn.
@@ -119,14 +119,14 @@ public class RhythmGame : Entity
 
     private void Finished()
     {
-        Player entity = this.Scene.Tracker.GetEntity<Player>();
+        Player player = this.Scene.Tracker.GetEntity<Player>();
         Level level = base.SceneAs<Level>();
-        entity.Remove(this.hitArea);
+        player.Remove(this.hitArea);
         // Removes every Arrow in the level, not only those from this game.
         level.Remove(level.Entities.FindAll<Arrow>());
         // The song is still null if dash comes before it starts.
         this.song?.Stop();
-        entity.StateMachine.State = Player.StNormal;
+        player.StateMachine.State = Player.StNormal;
         dancing = false;
     }
 

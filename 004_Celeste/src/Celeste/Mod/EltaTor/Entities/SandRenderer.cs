@@ -63,8 +63,8 @@ public class SandRenderer : Entity
             float speedAngle = angle + Calc.Range(Calc.Random, -0.2f, 0.2f);
             // Speed is the ball's power less up to 100, so weak shots can give negative speed,
             // which throws points backwards.
-            float speedRatio = ball.modifiedPower - Calc.Range(Calc.Random, 0, 100);
-            particles[i].Speed = Calc.AngleToVector(speedAngle, speedRatio);
+            float speed = ball.modifiedPower - Calc.Range(Calc.Random, 0, 100);
+            particles[i].Speed = Calc.AngleToVector(speedAngle, speed);
         }
     }
     public override void Update()

@@ -32,19 +32,19 @@ public class DetachButterflyTrigger : Trigger
         // Iterates backward because detaching removes followers from this list.
         for (int i = player.Leader.Followers.Count - 1; i >= 0; i--)
         {
-            Add(new Coroutine(DetatchFollower(player.Leader.Followers[i]), true));
+            Add(new Coroutine(DetachFollower(player.Leader.Followers[i]), true));
         }
     }
 
-    private IEnumerator DetatchFollower(Follower follower)
+    private IEnumerator DetachFollower(Follower follower)
     {
         if (!follower.HasLeader)
             yield break;
         // Swaps in immediately so the detach starts in the same frame instead of one frame later.
-        yield return new SwapImmediately(orig_DetatchFollower(follower));
+        yield return new SwapImmediately(FlyToCorner(follower));
     }
 
-    private IEnumerator orig_DetatchFollower(Follower follower)
+    private IEnumerator FlyToCorner(Follower follower)
     {
         Leader leader = follower.Leader;
         Butterfly butterfly = follower.Entity as Butterfly;
