@@ -27,7 +27,7 @@ namespace Celeste.Mod.ObneLor{
 		public override void Awake(Scene scene)
 		{
 			base.Awake(scene);
-			TileGrid tiles = GFX.FGAutotiler.GenerateBox('ç', (int)base.Width / 8, (int)base.Height / 8).TileGrid;
+			TileGrid tiles = GFX.FGAutotiler.GenerateBox('ç', (int)Width / 8, (int)Height / 8).TileGrid;
 			Add(new LightOcclude());
 			Add(tiles);
 			// Lets the tile grid be affected by the surroundings like a level tile, for example by

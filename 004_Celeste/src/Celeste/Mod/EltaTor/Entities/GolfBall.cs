@@ -672,7 +672,7 @@ public class GolfBall : Actor {
         // While above the room the arrow is placed just inside the top edge, relative to the ball,
         // so its column stays visible.
         if (Top < level.Bounds.Top && !dead) {
-            offTopArrow.Position.Y = level.Bounds.Top - base.Position.Y + 8f;
+            offTopArrow.Position.Y = level.Bounds.Top - Position.Y + 8f;
             offTopArrow.Visible = true;
         } else {
             offTopArrow.Visible = false;

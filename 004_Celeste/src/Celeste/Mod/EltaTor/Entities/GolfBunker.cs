@@ -39,11 +39,11 @@ public class GolfBunker : Entity
     {
         List<Image> result = new List<Image>();
 
-        for (int i = 0; i < base.Width; i += 8)
+        for (int i = 0; i < Width; i += 8)
         {
             // The first tile is Left, the last is Right, and the rest are Mid; with width 32 that
             // gives Left, Mid, Mid, Right.
-            string textureString = i == 0 ? "Left" : (i + 16 <= base.Width ? "Mid" : "Right");
+            string textureString = i == 0 ? "Left" : (i + 16 <= Width ? "Mid" : "Right");
             Image image = new Image(GFX.Game["objects/Golf/BreezeContest2024/Alnetix/Bunker" + textureString]);
             image.Position = new Vector2(i, 0f);
 
@@ -87,7 +87,7 @@ public class GolfBunker : Entity
     /// </summary>
     public override void Render()
     {
-        Vector2 position = base.Position;
+        Vector2 position = Position;
         Position += imageOffset;
         base.Render();
         Position = position;

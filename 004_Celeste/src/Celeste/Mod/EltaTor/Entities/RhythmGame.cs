@@ -106,7 +106,7 @@ public class RhythmGame : Entity
                 "R" => new Arrow(new Vector2(spawnHeight.X + 24f, spawnHeight.Y), "right", chartOffsets[i] * 8, heldLengths[i] * 8, this, songTempo),
                 _ => throw new InvalidOperationException("Oopsie! You did a boo boo..."),
             };
-            base.Scene.Add(arrow);
+            Scene.Add(arrow);
         }
         dancing = true;
         // The song starts 0.85 seconds after all arrows spawn.
@@ -120,7 +120,7 @@ public class RhythmGame : Entity
     private void Finished()
     {
         Player player = this.Scene.Tracker.GetEntity<Player>();
-        Level level = base.SceneAs<Level>();
+        Level level = SceneAs<Level>();
         player.Remove(this.hitArea);
         // Removes every Arrow in the level, not only those from this game.
         level.Remove(level.Entities.FindAll<Arrow>());
